@@ -1,6 +1,13 @@
 using System.Collections.Generic;
 using UnityEngine;
 
+[System.Serializable]
+public class MapLayerColor
+{
+    public LayerMask layer;
+    public Color color;
+}
+
 public class GameConfig : MonoBehaviour
 {
     private static GameConfig _configInst;

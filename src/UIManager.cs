@@ -3,6 +3,13 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 
+[System.Serializable]
+public class UILayerTips
+{
+    public Image layerImage;
+    public int layerIndex;
+}
+
 public class UIManager : MonoBehaviour
 {
 
