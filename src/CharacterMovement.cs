@@ -120,9 +120,7 @@ public class CharacterMovement : MonoBehaviour
         PlayerHenshin(player1_Rewired, "Player_1");
         PlayerSwitchAdd(player1_Rewired, "Player_1");
         PlayerSwitchMinus(player1_Rewired, "Player_1");
-        // Player 1's input is negated because that player starts facing left, so its flip logic
-        // works on the mirrored axis.
-        HandleCharacterFlip(-player_1_Input.x, ref player_1_FacingRight, player_1.transform);
+        HandleCharacterFlip(player_1_Input.x, ref player_1_FacingRight, player_1.transform);
 
         // Ground state is sampled after the jump handling, so the jump check uses the previous
         // frame's value.
