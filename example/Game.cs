@@ -138,9 +138,12 @@ public class Game
     public void Run(string line)
     {
         var words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries).ToList();
-        int frames = words.Count > 0 && int.TryParse(words[0], out int count) ? count : 1;
-        if (words.Count > 0 && int.TryParse(words[0], out _))
+        int frames = 1;
+        if (words.Count > 0 && int.TryParse(words[0], out int count))
+        {
+            frames = count;
             words.RemoveAt(0);
+        }
         var held = new[] { new List<string>(), new List<string>() };
         var axes = new[] { new Dictionary<string, float>(), new Dictionary<string, float>() };
         var keys = new List<KeyCode>();
