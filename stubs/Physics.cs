@@ -125,9 +125,8 @@ namespace UnityEngine
             return dx * dx + dy * dy <= radius * radius;
         }).ToArray();
 
-        private static IEnumerable<Collider2D> Colliders(int layerMask) => Engine.objects
-            .Where(o => o.activeInHierarchy && (layerMask & 1 << o.layer) != 0)
-            .SelectMany(o => o.GetComponents<Collider2D>());
+        private static IEnumerable<Collider2D> Colliders(int layerMask) =>
+            Object.FindObjectsOfType<Collider2D>().Where(c => (layerMask & 1 << c.gameObject.layer) != 0);
 
         // How deep two boxes overlap on each axis; they overlap when both are above zero.
         private static Vector2 Overlap(Collider2D a, Collider2D b)
