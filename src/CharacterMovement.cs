@@ -295,6 +295,8 @@ public class CharacterMovement : MonoBehaviour
 
     private void Player0Movement()
     {
+        // Smoothing starts from the rigidbody's horizontal velocity, so a bullet's push is kept.
+        targetVelocity_0.x = player_0_Rig.velocity.x;
         if (player_0_TargetInput.magnitude > 0.1f)
         {
             float targetSpeed = player_0_TargetInput.x * playerMoveSpeed;
@@ -328,6 +330,7 @@ public class CharacterMovement : MonoBehaviour
 
     private void Player1Movement()
     {
+        targetVelocity_1.x = player_1_Rig.velocity.x;
         if (player_1_TargetInput.magnitude > 0.1f)
         {
             float targetSpeed = player_1_TargetInput.x * playerMoveSpeed;
