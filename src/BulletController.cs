@@ -26,6 +26,13 @@ public class BulletController : MonoBehaviour
         }
     }
 
+    private void OnDestroy()
+    {
+        // Reading sprite.material in Start made this bullet its own material copy, so it goes too.
+        if (sprite != null)
+            Destroy(sprite.material);
+    }
+
     private void FixedUpdate()
     {
         // Velocity is overwritten every physics step, so knockback or gravity never bends the

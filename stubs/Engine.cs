@@ -351,6 +351,7 @@ namespace UnityEngine
             obj.destroyed = true;
             if (obj is GameObject gameObject)
             {
+                gameObject.GetComponents<MonoBehaviour>().ToList().ForEach(b => b.Send("OnDestroy"));
                 objects.Remove(gameObject);
                 gameObject.components.ForEach(c => c.destroyed = true);
                 gameObject.transform.children.ToList().ForEach(child => Kill(child.gameObject));

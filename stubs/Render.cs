@@ -9,7 +9,7 @@ namespace UnityEngine
 {
     public class Sprite : Object { }
 
-    public class Material
+    public class Material : Object
     {
         private readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
 
