@@ -18,7 +18,6 @@ public class GameTests
 
     private static BulletController[] Bullets() => UnityEngine.Object.FindObjectsOfType<BulletController>();
 
-    // J1
     [Fact]
     public void StartSetsSingletonsHeartsAndLayerLooks()
     {
@@ -38,7 +37,6 @@ public class GameTests
         Assert.True(game.players[1].transform.localScale.x < 0f);
     }
 
-    // J2
     [Fact]
     public void MoveSpeedsUpSmoothlySlowsDownAndTurns()
     {
@@ -54,7 +52,6 @@ public class GameTests
         Assert.True(game.players[1].transform.position.x < 5f);
     }
 
-    // J3
     [Fact]
     public void ChargedJumpTakesItsSpeedFromTheChargeAndSwapsMaterials()
     {
@@ -95,7 +92,6 @@ public class GameTests
         Assert.True(game.movement.targetVelocity_0.y < game.movement.minJumpForce - 1f);
     }
 
-    // J4
     [Fact]
     public void ShotLeavesTheFirePointOnTheShootersLayerAndHitsTheOtherPlayer()
     {
@@ -136,7 +132,6 @@ public class GameTests
         Assert.Empty(Bullets());
     }
 
-    // J5
     [Fact]
     public void ThirdHitShowsTheResultAndOnlyTheFirstLoserCounts()
     {
@@ -151,7 +146,6 @@ public class GameTests
         Assert.Equal("Player2 Lose!", game.ui.resultText.text);
     }
 
-    // J6
     [Fact]
     public void SwitchingMovesThePlayerAndPushesNearbyObstructsOut()
     {
@@ -188,7 +182,6 @@ public class GameTests
         Assert.Equal(Color.white, game.config.GetColorByLayer(GameConfig.LAYER_INDEX_GROUND));
     }
 
-    // J7
     [Fact]
     public void ObstructTurnsAtTheWallAndAtTheLedge()
     {
@@ -204,7 +197,6 @@ public class GameTests
         Assert.InRange(min, 3.9f, 4.1f);
     }
 
-    // J8
     [Fact]
     public void TeleporterMovesTheFirstAfterItsDelayAndIgnoresOthersInItsCooldown()
     {
@@ -220,7 +212,6 @@ public class GameTests
         Assert.Equal(-7f, game.players[1].transform.position.x, 3);
     }
 
-    // J9
     [Fact]
     public void PauseStopsTimeAndExitQuits()
     {
@@ -244,7 +235,6 @@ public class GameTests
         Assert.False(game.ui.pauseInterface.gameObject.activeSelf);
     }
 
-    // J10
     [Fact]
     public void HenshinIsLogged()
     {
@@ -262,7 +252,6 @@ public class GameTests
         Assert.Contains("Player_1 Henshin", log.ToString());
     }
 
-    // J11
     [Fact]
     public void DamageStartsAFlashingInvincibilityWindowAndHealStopsAtMax()
     {
