@@ -50,7 +50,7 @@ public class UIManager : MonoBehaviour
         else if (_instance != this)
         {
             Destroy(this.gameObject);
-        };
+        }
     }
 
     private void Start()
@@ -73,10 +73,10 @@ public class UIManager : MonoBehaviour
 
     private void _InitLayerTips()
     {
-        foreach(var layerTips in layerTips)
+        foreach(var layerTip in layerTips)
         {
             // GameConfig.ConfigInst must already be set when Start runs.
-            layerTips.layerImage.color = GameConfig.ConfigInst.GetColorByLayer(layerTips.layerIndex);
+            layerTip.layerImage.color = GameConfig.ConfigInst.GetColorByLayer(layerTip.layerIndex);
         }
     }
     
@@ -95,9 +95,9 @@ public class UIManager : MonoBehaviour
         }
     }
     
-    private void _ChangeHeartState(Image render, bool hasHeart)
+    private void _ChangeHeartState(Image heartImage, bool hasHeart)
     {
-        render.sprite = hasHeart ? hasHeartSpite : noHeartSpite;
+        heartImage.sprite = hasHeart ? hasHeartSpite : noHeartSpite;
     }
 
     public void UpdateHeart(PlayerRef player)
@@ -115,12 +115,12 @@ public class UIManager : MonoBehaviour
     }
 
     public void ShowResult(string loserName)
-    {//lose player name
+    {
         pauseInterface.gameObject.SetActive(true);
         resultText.gameObject.SetActive(true);
         
-        string winner = loserName == "Player0" ? "Player1" : "Player2";
-        resultText.text = winner + " Lose!";
+        string loserLabel = loserName == "Player0" ? "Player1" : "Player2";
+        resultText.text = loserLabel + " Lose!";
     }
 
     public void PauseEvent()
