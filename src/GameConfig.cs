@@ -48,7 +48,7 @@ public class GameConfig : MonoBehaviour
         {
             // Each entry's layer is treated as a bitmask, and the first entry whose mask includes
             // the index wins.
-            if (((int)layerColor.layer & (1 << layerIndex)) != 0)
+            if ((layerColor.layer & (1 << layerIndex)) != 0)
                 return layerColor.color;
         }
 
@@ -80,7 +80,6 @@ public class GameConfig : MonoBehaviour
         }
         m_isGameOver = true;
 
-        string loserName = loserObj.name;
-        UIManager.Instance.ShowResult(loserName);
+        UIManager.Instance.ShowResult(loserObj.name);
     }
 }

@@ -206,7 +206,7 @@ public class PlayerHealth : MonoBehaviour
     public float GetHealthPercentage()
     {
         // Divides by maxHealth, so a maxHealth of zero gives a non-finite result.
-        return (float)currentHealth / (float)maxHealth;
+        return (float)currentHealth / maxHealth;
     }
 
     /// <summary>
